@@ -1,0 +1,101 @@
+using System;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+using System.Web;
+using System.Web.Hosting;
+using softmanager;
+using Xunit;
+
+// Runs a job as a page of the site does: in an ASP.NET application over a copy of web/config, one
+// folder below the root, against the SQL Server stand-in (stubs/sqlserver) that the config points at.
+public class Site : IDisposable
+{
+    readonly Process stub;
+    readonly string site = Path.Combine(Path.GetTempPath(), "softmanager-" + Guid.NewGuid().ToString("N"));
+    readonly Host host;
+
+    public Site()
+    {
+        string tests = AppDomain.CurrentDomain.BaseDirectory, top = Path.Combine(tests, "../../../..");
+        stub = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(top, "stubs/sqlserver/bin/Debug/net10.0/sqlserver.dll")) { UseShellExecute = false });
+        Directory.CreateDirectory(Path.Combine(site, "config"));
+        Directory.CreateDirectory(Path.Combine(site, "bin"));
+        File.Copy(Path.Combine(top, "web/config/ConnectionStrings.config"), Path.Combine(site, "config/ConnectionStrings.config"));
+        foreach (string dll in Directory.GetFiles(tests, "*.dll"))
+            File.Copy(dll, Path.Combine(site, "bin", Path.GetFileName(dll)));
+        for (int i = 0; ; i++)
+            try { using (new TcpClient("127.0.0.1", 1433)) break; }
+            catch (SocketException) when (i < 150) { Thread.Sleep(200); }
+        host = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", site);
+    }
+
+    public object[] Run(string job, params object[] args) => host.Call(job, args);
+
+    public void Dispose()
+    {
+        if (!stub.HasExited) stub.Kill();
+        Directory.Delete(site, true);
+    }
+
+    public class Host : MarshalByRefObject
+    {
+        public object[] Call(string job, object[] args)
+        {
+            HttpContext.Current = new HttpContext(new Page());
+            return (object[])typeof(SiteTests).GetMethod(job).Invoke(null, args);
+        }
+    }
+
+    class Page : SimpleWorkerRequest
+    {
+        public Page() : base("admin/test.aspx", "", TextWriter.Null) { }
+        public override string GetFilePath() => "/admin/test.aspx";
+        public override string GetPathInfo() => "";
+    }
+}
+
+public class SiteTests : IClassFixture<Site>
+{
+    readonly Site site;
+
+    public SiteTests(Site site) => this.site = site;
+
+    static string Unique(string name) => name + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+    [Fact]
+    public void AddedAdminSignsInWithItsPasswordOnly()
+    {
+        Assert.Equal(new object[] { true, true, false }, site.Run(nameof(SignIn), Unique("admin")));
+    }
+
+    public static object[] SignIn(string name) =>
+        new object[] { manager.manageradd(name, "secret"), manager.manageryanzhen(name, "secret"), manager.manageryanzhen(name, "Secret") };
+
+    [Fact]
+    public void AdminNeedsNameAndPassword()
+    {
+        Assert.False(manager.manageradd("", "secret"));
+        Assert.False(manager.manageradd("admin", ""));
+    }
+
+    [Fact]
+    public void WritelogStoresItsText()
+    {
+        Assert.Equal(new object[] { 1 }, site.Run(nameof(Log), Unique("机器码 ABC 订单 ")));
+    }
+
+    public static object[] Log(string text)
+    {
+        reglog.writelog(text);
+        SqlConnection conn = smbase.dbconn();
+        conn.Open();
+        SqlCommand cmd = new SqlCommand("select count(*) from reglog where information=@information", conn);
+        cmd.Parameters.AddWithValue("@information", text);
+        int count = Convert.ToInt32(cmd.ExecuteScalar());
+        conn.Close();
+        return new object[] { count };
+    }
+}
