@@ -385,7 +385,8 @@ namespace softmanager
         public bool softadd(string softname, float softver, float price, string regaddess, string downaddess)
         {
             bool ok = false;
-
+            if (softexecute("insert into soft (softname,softver,price,regaddess,downaddess,addtime) values(@key,@softver,@price,@regaddess,@downaddess,@addtime)", softname, softver, price, regaddess, downaddess) > 0)
+                ok = true;
             return (ok);
         }
         /// <summary>
@@ -399,7 +400,8 @@ namespace softmanager
         public bool softupdate(string softname, float softver, float price, string regaddess, string downaddess)
         {
             bool ok = false;
-
+            if (softexecute("update soft set softver=@softver,price=@price,regaddess=@regaddess,downaddess=@downaddess where softname=@key", softname, softver, price, regaddess, downaddess) > 0)
+                ok = true;
             return (ok);
         }
         /// <summary>
@@ -413,7 +415,8 @@ namespace softmanager
         public bool softupdate(int id, float softver, float price, string regaddess, string downaddess)
         {
             bool ok = false;
-
+            if (softexecute("update soft set softver=@softver,price=@price,regaddess=@regaddess,downaddess=@downaddess where id=@key", id, softver, price, regaddess, downaddess) > 0)
+                ok = true;
             return (ok);
         }
         /// <summary>
@@ -424,7 +427,8 @@ namespace softmanager
         public bool softdel(string softname)
         {
             bool ok = false;
-
+            if (softexecute("delete from soft where softname=@key", softname, 0f, 0f, null, null) > 0)
+                ok = true;
             return (ok);
         }
         /// <summary>
@@ -435,7 +439,8 @@ namespace softmanager
         public bool softdel(int id)
         {
             bool ok = false;
-
+            if (softexecute("delete from soft where id=@key", id, 0f, 0f, null, null) > 0)
+                ok = true;
             return (ok);
         }
         /// <summary>
@@ -446,7 +451,8 @@ namespace softmanager
         public bool softget(string softname)
         {
             bool ok = false;
-
+            if (softread("select * from soft where softname=@key", softname))
+                ok = true;
             return (ok);
         }
 
@@ -458,8 +464,55 @@ namespace softmanager
         public bool softget(int id)
         {
             bool ok = false;
-
+            if (softread("select * from soft where id=@key", id))
+                ok = true;
             return (ok);
+        }
+        /// <summary>
+        /// 执行软件表的增加、修改或删除语句，@key为软件名称或编号
+        /// </summary>
+        /// <returns>受影响的行数</returns>
+        private int softexecute(string sql, object key, float softver, float price, string regaddess, string downaddess)
+        {
+            SqlConnection conn = smbase.dbconn();
+            conn.Open();
+            SqlCommand cmd = new SqlCommand(sql, conn);
+            cmd.Parameters.AddWithValue("@key", key ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@softver", softver);
+            cmd.Parameters.AddWithValue("@price", price);
+            cmd.Parameters.AddWithValue("@regaddess", (object)regaddess ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@downaddess", (object)downaddess ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@addtime", System.DateTime.Now.ToString());
+            int rows = cmd.ExecuteNonQuery();
+            conn.Close();
+            return rows;
+        }
+        /// <summary>
+        /// 读取一条软件记录到本对象的字段，@key为软件名称或编号
+        /// </summary>
+        /// <returns>找到时为true</returns>
+        private bool softread(string sql, object key)
+        {
+            bool ok = false;
+            SqlConnection conn = smbase.dbconn();
+            conn.Open();
+            SqlCommand cmd = new SqlCommand(sql, conn);
+            cmd.Parameters.AddWithValue("@key", key ?? DBNull.Value);
+            SqlDataReader dr = cmd.ExecuteReader();
+            if (dr.Read())
+            {
+                id = Convert.ToInt32(dr["id"]);
+                softname = Convert.ToString(dr["softname"]);
+                softver = Convert.ToSingle(dr["softver"]);
+                price = Convert.ToSingle(dr["price"]);
+                regaddess = Convert.ToString(dr["regaddess"]);
+                downaddess = Convert.ToString(dr["downaddess"]);
+                addtime = Convert.ToDateTime(dr["addtime"]);
+                ok = true;
+            }
+            dr.Close();
+            conn.Close();
+            return ok;
         }
     }
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
@@ -97,5 +98,57 @@ public class SiteTests : IClassFixture<Site>
         int count = Convert.ToInt32(cmd.ExecuteScalar());
         conn.Close();
         return new object[] { count };
+    }
+
+    [Fact]
+    public void AddedSoftwareIsFoundByName()
+    {
+        string name = Unique("app");
+        object[] found = site.Run(nameof(AddAndGet), name);
+        Assert.Equal(new object[] { true, true, name, 1.2f, 30f, "http://reg", "http://down" }, found.Take(7));
+        Assert.True((int)found[7] > 0);
+        Assert.InRange((DateTime)found[8], DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+    }
+
+    public static object[] AddAndGet(string name)
+    {
+        var s = new soft();
+        return new object[] { new soft().softadd(name, 1.2f, 30f, "http://reg", "http://down"), s.softget(name), s.softname, s.softver, s.price, s.regaddess, s.downaddess, s.id, s.addtime };
+    }
+
+    [Fact]
+    public void SoftwareIsUpdatedByNameAndById()
+    {
+        Assert.Equal(new object[] { true, true, 2f, 20f, "r2", "d2", true, true, 3f, 30f, "r3", "d3" }, site.Run(nameof(Update), Unique("app")));
+    }
+
+    public static object[] Update(string name)
+    {
+        var s = new soft();
+        s.softadd(name, 1f, 10f, "r1", "d1");
+        s.softget(name);
+        var byname = new soft();
+        var byid = new soft();
+        return new object[] {
+            s.softupdate(name, 2f, 20f, "r2", "d2"), byname.softget(s.id), byname.softver, byname.price, byname.regaddess, byname.downaddess,
+            s.softupdate(s.id, 3f, 30f, "r3", "d3"), byid.softget(s.id), byid.softver, byid.price, byid.regaddess, byid.downaddess };
+    }
+
+    [Fact]
+    public void DeletedSoftwareIsGoneAndMissingSoftwareIsNotChanged()
+    {
+        Assert.Equal(new object[] { true, true, false, false, false, false, false, false, 0 }, site.Run(nameof(Delete), Unique("app"), Unique("app")));
+    }
+
+    public static object[] Delete(string name, string other)
+    {
+        var s = new soft();
+        s.softadd(other, 1f, 10f, "r", "d");
+        s.softget(other);
+        s.softadd(name, 1f, 10f, "r", "d");
+        var gone = new soft();
+        return new object[] {
+            s.softdel(name), s.softdel(s.id), gone.softget(name), gone.softget(s.id),
+            s.softupdate(name, 2f, 20f, "r", "d"), s.softupdate(s.id, 2f, 20f, "r", "d"), s.softdel(name), s.softdel(s.id), gone.id };
     }
 }
