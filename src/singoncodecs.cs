@@ -200,7 +200,7 @@ namespace softmanager
             request.Method = "POST";
             Stream sr = request.GetRequestStream();
             StreamWriter sw = new StreamWriter(sr, System.Text.Encoding.UTF8); //如果需要POST数据       
-            sw.Write(data, System.Text.Encoding.UTF8);
+            sw.Write(data);
             sw.Close();
 
             //获取响应 

@@ -77,7 +77,7 @@ public class LibraryTests
         var m = new mumu();
 
         Task answered = Answer(site, body => "got " + body);
-        Assert.Equal("got <order>1001</order>", m.PostXmlToUrl(url, "<order>1001</order>"));
+        Assert.Equal("got <order id=\"{1001}\">1001</order>", m.PostXmlToUrl(url, "<order id=\"{1001}\">1001</order>"));
         await answered;
         answered = Answer(site, body => m.Encode("got " + m.Decode(body)) + "\r\n\r\n<!-- page end -->");
         Assert.Equal("got 机器码", m.PoststrToUrlDes(url, "机器码"));
