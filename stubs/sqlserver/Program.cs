@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using Microsoft.Data.Sqlite;
 
+byte[] collation = { 9, 4, 0xD0, 0, 0x34 }; // the server's collation, sent at login and with each nvarchar column
 var port = args.Length > 0 ? int.Parse(args[0]) : 1433;
 var db = new SqliteConnection("Data Source=" + (args.Length > 1 ? args[1] : ":memory:"));
 db.Open();
@@ -40,7 +41,9 @@ void Serve(TcpClient client)
                 o.Write(new byte[] { 0, 0, 11, 0, 6, 1, 0, 17, 0, 1, 0xFF, 15, 0, 0, 0, 0, 0, 2 });
             else if (type == 0x10) // LOGIN7: collation, LOGINACK for TDS 7.4, DONE
             {
-                o.Write(new byte[] { 0xE3, 8, 0, 7, 5, 9, 4, 0xD0, 0, 0x34, 0 });
+                o.Write(new byte[] { 0xE3, 8, 0, 7, 5 });
+                o.Write(collation);
+                o.Write((byte)0);
                 o.Write(new byte[] { 0xAD, 18, 0, 1, 0x74, 0, 0, 4 });
                 BVarChar(o, "stub");
                 o.Write(new byte[] { 15, 0, 0, 0 });
@@ -170,7 +173,8 @@ void Execute(BinaryWriter o, string sql, List<(string, object)> values, byte don
     {
         o.Write(0);
         o.Write((ushort)1);
-        o.Write(kinds[i] is long ? new byte[] { 0x26, 8 } : kinds[i] is double ? new byte[] { 0x6D, 8 } : new byte[] { 0xE7, 0xFF, 0xFF, 9, 4, 0xD0, 0, 0x34 });
+        if (kinds[i] is long || kinds[i] is double) o.Write(new byte[] { (byte)(kinds[i] is long ? 0x26 : 0x6D), 8 });
+        else { o.Write(new byte[] { 0xE7, 0xFF, 0xFF }); o.Write(collation); }
         BVarChar(o, names[i]);
     }
     foreach (var row in rows)
