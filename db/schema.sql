@@ -1,6 +1,6 @@
 create table manager (
     managername nvarchar(50) not null,
-    managerpassword nvarchar(32) not null,
+    managerpassword nvarchar(100) not null,
     addtime datetime
 );
 create table reglog (

@@ -46,11 +46,23 @@ namespace softmanager
         public static string tomd5(string str)
         {
             System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-            string hashedPasswordAndSalt = BitConverter.ToString(
+            string hashed = BitConverter.ToString(
             md5.ComputeHash(System.Text.Encoding.Default.GetBytes(str))
                 ).Replace("-", "");
 
-            return hashedPasswordAndSalt;
+            return hashed;
+        }
+        /// <summary>
+        /// 将密码加随机盐后用PBKDF2(SHA256)转换，返回"盐$散列"
+        /// </summary>
+        /// <param name="pass">密码</param>
+        /// <param name="saltandhash">已存的"盐$散列"，取其中的盐；为null时用新的随机盐</param>
+        /// <returns></returns>
+        public static string topass(string pass, string saltandhash)
+        {
+            Rfc2898DeriveBytes kdf = saltandhash == null ? new Rfc2898DeriveBytes(pass, 16, 100000, HashAlgorithmName.SHA256)
+                : new Rfc2898DeriveBytes(pass, Convert.FromBase64String(saltandhash.Split('$')[0]), 100000, HashAlgorithmName.SHA256);
+            return Convert.ToBase64String(kdf.Salt) + "$" + Convert.ToBase64String(kdf.GetBytes(32));
         }
         /// <summary>
         /// 检查字符串合法性
@@ -92,15 +104,22 @@ namespace softmanager
         public static bool manageryanzhen(string managername, string managerpass)
         {
             bool ok = false;
-            SqlConnection conn = smbase.dbconn();
-            conn.Open();
-            SqlCommand cmd = new SqlCommand("", conn);
-            cmd.CommandText = "select count(*) from manager where managername=@managername and managerpassword=@managerpassword";
-            cmd.Parameters.AddWithValue("@managername", (object)managername ?? DBNull.Value);
-            cmd.Parameters.AddWithValue("@managerpassword", smbase.tomd5(managerpass));
-            if (Convert.ToInt16(cmd.ExecuteScalar()) > 0)
-                ok = true;
-            conn.Close();
+            using (SqlConnection conn = smbase.dbconn())
+            {
+                conn.Open();
+                SqlCommand cmd = new SqlCommand("", conn);
+                cmd.CommandText = "select managerpassword from manager where managername=@managername";
+                cmd.Parameters.AddWithValue("@managername", (object)managername ?? DBNull.Value);
+                SqlDataReader dr = cmd.ExecuteReader();
+                while (dr.Read())
+                {
+                    //早先存入的密码是不加盐的MD5
+                    string stored = Convert.ToString(dr[0]);
+                    if (stored == (stored.Contains("$") ? smbase.topass(managerpass, stored) : smbase.tomd5(managerpass)))
+                        ok = true;
+                }
+                conn.Close();
+            }
             return ok;
 
         }
@@ -120,16 +139,18 @@ namespace softmanager
             }
 
             //执行增加语句
-            SqlConnection conn = smbase.dbconn();
-            conn.Open();
-            SqlCommand cmd = new SqlCommand("", conn);
-            cmd.CommandText = "insert into manager (managername,managerpassword,addtime) values(@managername,@managerpassword,@addtime)";
-            cmd.Parameters.AddWithValue("@managername", (object)managername ?? DBNull.Value);
-            cmd.Parameters.AddWithValue("@managerpassword", smbase.tomd5(managerpass));
-            cmd.Parameters.AddWithValue("@addtime", System.DateTime.Now.ToString());
-            cmd.ExecuteNonQuery();
+            using (SqlConnection conn = smbase.dbconn())
+            {
+                conn.Open();
+                SqlCommand cmd = new SqlCommand("", conn);
+                cmd.CommandText = "insert into manager (managername,managerpassword,addtime) values(@managername,@managerpassword,@addtime)";
+                cmd.Parameters.AddWithValue("@managername", (object)managername ?? DBNull.Value);
+                cmd.Parameters.AddWithValue("@managerpassword", smbase.topass(managerpass, null));
+                cmd.Parameters.AddWithValue("@addtime", System.DateTime.Now.ToString());
+                cmd.ExecuteNonQuery();
 
-            conn.Close();
+                conn.Close();
+            }
             return ok;
         }
     }
@@ -474,18 +495,18 @@ namespace softmanager
         /// <returns>受影响的行数</returns>
         private int softexecute(string sql, object key, float softver, float price, string regaddess, string downaddess)
         {
-            SqlConnection conn = smbase.dbconn();
-            conn.Open();
-            SqlCommand cmd = new SqlCommand(sql, conn);
-            cmd.Parameters.AddWithValue("@key", key ?? DBNull.Value);
-            cmd.Parameters.AddWithValue("@softver", softver);
-            cmd.Parameters.AddWithValue("@price", price);
-            cmd.Parameters.AddWithValue("@regaddess", (object)regaddess ?? DBNull.Value);
-            cmd.Parameters.AddWithValue("@downaddess", (object)downaddess ?? DBNull.Value);
-            cmd.Parameters.AddWithValue("@addtime", System.DateTime.Now.ToString());
-            int rows = cmd.ExecuteNonQuery();
-            conn.Close();
-            return rows;
+            using (SqlConnection conn = smbase.dbconn())
+            {
+                conn.Open();
+                SqlCommand cmd = new SqlCommand(sql, conn);
+                cmd.Parameters.AddWithValue("@key", key ?? DBNull.Value);
+                cmd.Parameters.AddWithValue("@softver", softver);
+                cmd.Parameters.AddWithValue("@price", price);
+                cmd.Parameters.AddWithValue("@regaddess", (object)regaddess ?? DBNull.Value);
+                cmd.Parameters.AddWithValue("@downaddess", (object)downaddess ?? DBNull.Value);
+                cmd.Parameters.AddWithValue("@addtime", System.DateTime.Now.ToString());
+                return cmd.ExecuteNonQuery();
+            }
         }
         /// <summary>
         /// 读取一条软件记录到本对象的字段，@key为软件名称或编号
@@ -494,24 +515,24 @@ namespace softmanager
         private bool softread(string sql, object key)
         {
             bool ok = false;
-            SqlConnection conn = smbase.dbconn();
-            conn.Open();
-            SqlCommand cmd = new SqlCommand(sql, conn);
-            cmd.Parameters.AddWithValue("@key", key ?? DBNull.Value);
-            SqlDataReader dr = cmd.ExecuteReader();
-            if (dr.Read())
+            using (SqlConnection conn = smbase.dbconn())
             {
-                id = Convert.ToInt32(dr["id"]);
-                softname = Convert.ToString(dr["softname"]);
-                softver = Convert.ToSingle(dr["softver"]);
-                price = Convert.ToSingle(dr["price"]);
-                regaddess = Convert.ToString(dr["regaddess"]);
-                downaddess = Convert.ToString(dr["downaddess"]);
-                addtime = Convert.ToDateTime(dr["addtime"]);
-                ok = true;
+                conn.Open();
+                SqlCommand cmd = new SqlCommand(sql, conn);
+                cmd.Parameters.AddWithValue("@key", key ?? DBNull.Value);
+                SqlDataReader dr = cmd.ExecuteReader();
+                if (dr.Read())
+                {
+                    id = Convert.ToInt32(dr["id"]);
+                    softname = Convert.ToString(dr["softname"]);
+                    softver = Convert.ToSingle(dr["softver"]);
+                    price = Convert.ToSingle(dr["price"]);
+                    regaddess = Convert.ToString(dr["regaddess"]);
+                    downaddess = Convert.ToString(dr["downaddess"]);
+                    addtime = Convert.ToDateTime(dr["addtime"]);
+                    ok = true;
+                }
             }
-            dr.Close();
-            conn.Close();
             return ok;
         }
     }
@@ -647,14 +668,16 @@ namespace softmanager
         /// </summary>
         public static void writelog(string logstr)
         {
-            SqlConnection conn = smbase.dbconn();
-            conn.Open();
-            SqlCommand cmd = new SqlCommand("", conn);
-            cmd.CommandText = "insert into reglog (addtime,information) values (@addtime,@information)";
-            cmd.Parameters.AddWithValue("@addtime", System.DateTime.Now.ToString());
-            cmd.Parameters.AddWithValue("@information", (object)logstr ?? DBNull.Value);
-            cmd.ExecuteNonQuery();
-            conn.Close();
+            using (SqlConnection conn = smbase.dbconn())
+            {
+                conn.Open();
+                SqlCommand cmd = new SqlCommand("", conn);
+                cmd.CommandText = "insert into reglog (addtime,information) values (@addtime,@information)";
+                cmd.Parameters.AddWithValue("@addtime", System.DateTime.Now.ToString());
+                cmd.Parameters.AddWithValue("@information", (object)logstr ?? DBNull.Value);
+                cmd.ExecuteNonQuery();
+                conn.Close();
+            }
 
         }
     }

@@ -69,11 +69,32 @@ public class SiteTests : IClassFixture<Site>
     [Fact]
     public void AddedAdminSignsInWithItsPasswordOnly()
     {
-        Assert.Equal(new object[] { true, true, false }, site.Run(nameof(SignIn), Unique("admin")));
+        object[] run = site.Run(nameof(SignIn), Unique("admin"), Unique("admin"));
+        Assert.Equal(new object[] { true, true, false, true, false }, run.Take(5));
+        Assert.NotEqual(smbase.tomd5("secret"), run[5]);
+        Assert.NotEqual(run[5], run[6]);
     }
 
-    public static object[] SignIn(string name) =>
-        new object[] { manager.manageradd(name, "secret"), manager.manageryanzhen(name, "secret"), manager.manageryanzhen(name, "Secret") };
+    // An admin stored before passwords were salted, with the plain MD5 of the password, still signs in.
+    public static object[] SignIn(string name, string old)
+    {
+        SqlConnection conn = smbase.dbconn();
+        conn.Open();
+        Func<string, string, object> sql = (text, n) =>
+        {
+            SqlCommand cmd = new SqlCommand(text, conn);
+            cmd.Parameters.AddWithValue("@name", n);
+            cmd.Parameters.AddWithValue("@pass", smbase.tomd5("secret"));
+            return cmd.ExecuteScalar();
+        };
+        sql("insert into manager (managername,managerpassword) values(@name,@pass)", old);
+        manager.manageradd(old + "2", "secret");
+        string stored = "select managerpassword from manager where managername=@name";
+        object[] run = { manager.manageradd(name, "secret"), manager.manageryanzhen(name, "secret"), manager.manageryanzhen(name, "Secret"),
+            manager.manageryanzhen(old, "secret"), manager.manageryanzhen(old, "Secret"), sql(stored, name), sql(stored, old + "2") };
+        conn.Close();
+        return run;
+    }
 
     [Fact]
     public void AdminNeedsNameAndPassword()
