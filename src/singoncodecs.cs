@@ -201,8 +201,8 @@ namespace softmanager
         /// <returns></returns>
         public static string Tosha1(string yuanstr)
         {
-            SHA1 md5 = new System.Security.Cryptography.SHA1CryptoServiceProvider();
-            byte[] sjmsg = md5.ComputeHash(System.Text.Encoding.Default.GetBytes(yuanstr));
+            SHA1 sha1 = new System.Security.Cryptography.SHA1CryptoServiceProvider();
+            byte[] sjmsg = sha1.ComputeHash(System.Text.Encoding.Default.GetBytes(yuanstr));
             string ok = BitConverter.ToString(sjmsg).Replace("-", "").ToUpper();
             return (ok);
         }
