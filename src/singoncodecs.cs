@@ -34,7 +34,7 @@ namespace softmanager
             XmlDocument xdom = new XmlDocument();
             xdom.Load(HttpContext.Current.Server.MapPath("../config/ConnectionStrings.config"));
             XmlNode xnd = xdom.SelectSingleNode("connectionStrings/add/@connectionString");
-            String strconn = Convert.ToString(xnd.Value);
+            String strconn = xnd.Value;
             SqlConnection conn = new SqlConnection(strconn);
             return conn;
         }
