@@ -371,7 +371,7 @@ namespace softmanager
             {
                 for (int j = 0; j < "!#%&*()-+=[]{}/\\'\",.;|".Length; j++)
                 {
-                    if (@str[i] == @"!#%&*()-+=[]{}/\'"",.;|"[j])
+                    if (str[i] == @"!#%&*()-+=[]{}/\'"",.;|"[j])
                     {
                         key = true;
                         return (key);
